@@ -179,7 +179,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
     string template = "";
     if(_printShippingLabelsSettings.LabelTemplateId == 2000 && iCol == 3)
     {
-        template = "**FRAGILE**<br>";
+        template = "**FRAGILE**\n";
     }
     string labelDesign = _printShippingLabelsSettings.LabelDesign;
     if(String.IsNullOrWhiteSpace(labelDesign)) { labelDesign = PrintShippingLabelsDefaults.LabelDesign(); }
@@ -288,7 +288,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
 
         if(!String.IsNullOrWhiteSpace(trimmedLine))
         {
-            result.Add(new Chunk($"{(first?"":"<br>")}{template}{trimmedLine}", font));
+            result.Add(new Chunk($"{(first?"":"\n")}{template}{trimmedLine}", font));
             first = false;
         }
     }
@@ -318,7 +318,7 @@ public virtual async Task PrintShippingLabelsToPdfAsync(Stream stream, IList<Shi
 
         switch(_printShippingLabelsSettings.PageSize)
         {
-            case PrintShippingLabelsPageSize.A4:
+            case Domain.PaperPageSize.A4:
                 pageSize = iTextSharp.text.PageSize.A4;
                 break;
         }
@@ -501,7 +501,7 @@ public virtual async Task PrintShippingLabelsToPdfAsync(Stream stream, IList<Cus
 
         switch(_printShippingLabelsSettings.PageSize)
         {
-            case PrintShippingLabelsPageSize.A4:
+            case Domain.PaperPageSize.A4:
                 pageSize = iTextSharp.text.PageSize.A4;
                 break;
         }
