@@ -179,7 +179,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
     string template = "";
     if(_printShippingLabelsSettings.LabelTemplateId == 2000 && iCol == 3)
     {
-        template = "**FRAGILE**\n";
+        template = "**FRAGILE**<br>";
     }
     string labelDesign = _printShippingLabelsSettings.LabelDesign;
     if(String.IsNullOrWhiteSpace(labelDesign)) { labelDesign = PrintShippingLabelsDefaults.LabelDesign(); }
