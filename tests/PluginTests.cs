@@ -195,6 +195,8 @@ public class PluginTests : IClassFixture<WebApplicationFactory<Program>>
 
         AssertRedirect(await Post(Admin + "PdfPrintShippingLabelCustomerSelected", ("selectedIds", "7")), "/Admin/Customer/List");
         Assert.Contains("No customers found.", await _client.GetStringAsync("/Admin/Customer/List"));
+        await WithData(() => _data.Permissions.Remove("ManageCustomers"), () => _data.Permissions.Add("ManageCustomers"), async () =>
+            Assert.Equal(HttpStatusCode.Forbidden, (await Post(Admin + "PdfPrintShippingLabelCustomerSelected", ("selectedIds", "1"))).StatusCode));
     }
 
     [Fact]
