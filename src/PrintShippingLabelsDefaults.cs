@@ -20,7 +20,7 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels
             sb.AppendLine("logo_url_width: 25% (<100cm)|(100cm<>,5cm) ");
             sb.AppendLine("logo_url_height: 25% (<100cm)|(100cm<>,5cm)");
             sb.AppendLine("isToken: true");
-            sb.Append("generate_your_own_barcode: true");
+            sb.AppendLine("generate_your_own_barcode: true");
             sb.AppendLine("postal_code_showing_location_symbol: %Customer.BillingAddress.ZipPostalCode%");
             sb.AppendLine("***** END SETTING ****");
 

@@ -75,6 +75,7 @@ public class PluginTests : IClassFixture<WebApplicationFactory<Program>>
         Assert.Equal("Label width (mm)", _data.LocaleResources["Admin.MelveVo.Plugin.Misc.PrintShippingLabels.Width"]);
         Assert.Equal("101.6", _data.Settings["printshippinglabelssettings.width"]);
         Assert.Equal("A4", _data.Settings["printshippinglabelssettings.pagesize"]);
+        Assert.Contains("generate_your_own_barcode: true" + Environment.NewLine + "postal_code", _data.Settings["printshippinglabelssettings.labeldesign"]);
         Assert.Contains("MelveVo.Plugin.Misc.PrintShippingLabels", _data.Settings["widgetsettings.activewidgetsystemnames"].Split(','));
     }
 
@@ -162,7 +163,7 @@ public class PluginTests : IClassFixture<WebApplicationFactory<Program>>
         {
             "Doe GmbH", "John Doe", "Main Street 1 Suite 5", "Berlin", "+49 30 1234 1001 TRK-1",
             "Jane Roe", "Fifth Avenue 10", "New York New York New York County", "+1 212 555 1002 TRK-2",
-            "Company", "Address: Market Square 3", "Hamburg", "Germany", "20095",
+            "Company: Shop Outlet", "Address: Market Square 3", "Hamburg", "Germany", "20095",
         }, (await Print("PdfPrintShippingLabelSelected", "1,2,3")).Single());
 
         await WithData(() => _data.Settings["addresssettings.streetaddress2enabled"] = "False", () => _data.Settings["addresssettings.streetaddress2enabled"] = "True",

@@ -179,7 +179,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
     string template = "";
     if(_printShippingLabelsSettings.LabelTemplateId == 2000 && iCol == 3)
     {
-        template = "**FRAGILE**<br>";
+        template = "**FRAGILE**\n";
     }
     string labelDesign = _printShippingLabelsSettings.LabelDesign;
     if(String.IsNullOrWhiteSpace(labelDesign)) { labelDesign = PrintShippingLabelsDefaults.LabelDesign(); }
@@ -198,27 +198,27 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = address.Company;
             }
-            trimmedLine = trimmedLine.Replace("[COMPANY]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[COMPANY]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[FIRSTNAME]", StringComparison.InvariantCultureIgnoreCase))
         {
-            trimmedLine = trimmedLine.Replace("[FIRSTNAME]", address.FirstName ?? "");
+            trimmedLine = trimmedLine.Replace("[FIRSTNAME]", address.FirstName ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[LASTNAME]", StringComparison.InvariantCultureIgnoreCase))
         {
-            trimmedLine = trimmedLine.Replace("[LASTNAME]", address.LastName ?? "");
+            trimmedLine = trimmedLine.Replace("[LASTNAME]", address.LastName ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[PHONE]", StringComparison.InvariantCultureIgnoreCase))
         {
-            trimmedLine = trimmedLine.Replace("[PHONE]", address.PhoneNumber ?? "");
+            trimmedLine = trimmedLine.Replace("[PHONE]", address.PhoneNumber ?? "", StringComparison.InvariantCultureIgnoreCase);
         }            
         if(trimmedLine.Contains("[ORDERNUMBER]", StringComparison.InvariantCultureIgnoreCase))
         {
-            trimmedLine = trimmedLine.Replace("[ORDERNUMBER]", customOrderNumber ?? "");
+            trimmedLine = trimmedLine.Replace("[ORDERNUMBER]", customOrderNumber ?? "", StringComparison.InvariantCultureIgnoreCase);
         }            
         if(trimmedLine.Contains("[TRACKINGNUMBER]", StringComparison.InvariantCultureIgnoreCase))
         {
-            trimmedLine = trimmedLine.Replace("[TRACKINGNUMBER]", trackingNumber ?? "");
+            trimmedLine = trimmedLine.Replace("[TRACKINGNUMBER]", trackingNumber ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
 
         if(trimmedLine.Contains("[ADDRESS1]", StringComparison.InvariantCultureIgnoreCase))
@@ -228,7 +228,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = address.Address1;
             }
-            trimmedLine = trimmedLine.Replace("[ADDRESS1]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[ADDRESS1]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[ADDRESS2]", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -237,7 +237,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = address.Address2;
             }
-            trimmedLine = trimmedLine.Replace("[ADDRESS2]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[ADDRESS2]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[CITY]", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -246,7 +246,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = address.City;
             }
-            trimmedLine = trimmedLine.Replace("[CITY]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[CITY]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[ZIP]", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -255,7 +255,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = address.ZipPostalCode;
             }
-            trimmedLine = trimmedLine.Replace("[ZIP]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[ZIP]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[COUNTRY]", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -264,7 +264,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = await _localizationService.GetLocalizedAsync(country, x => x.Name, lang.Id);
             }
-            trimmedLine = trimmedLine.Replace("[COUNTRY]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[COUNTRY]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[STATE]", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -273,7 +273,7 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = await _localizationService.GetLocalizedAsync(stateProvince, x => x.Name, lang.Id);
             }
-            trimmedLine = trimmedLine.Replace("[STATE]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[STATE]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
         if(trimmedLine.Contains("[COUNTY]", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -282,13 +282,13 @@ private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language
             {
                 str = address.County;
             }
-            trimmedLine = trimmedLine.Replace("[COUNTY]", str ?? "");
+            trimmedLine = trimmedLine.Replace("[COUNTY]", str ?? "", StringComparison.InvariantCultureIgnoreCase);
         }
 
 
         if(!String.IsNullOrWhiteSpace(trimmedLine))
         {
-            result.Add(new Chunk($"{(first?"":"\n")}{template}{trimmedLine}", font));
+            result.Add(new Chunk($"{(first?template:"\n")}{trimmedLine}", font));
             first = false;
         }
     }
@@ -406,7 +406,7 @@ public virtual async Task PrintShippingLabelsToPdfAsync(Stream stream, IList<Shi
 				    var origAddress = await _addressService.GetAddressByIdAsync(order.PickupAddressId.Value);
                     if(_addressSettings.CompanyEnabled && origAddress.Company != null && origAddress.Company != "")
                     {
-                        phrase.Add(new Chunk(await _localizationService.GetResourceAsync("PDFPackagingSlip.Company", lang.Id), titleFontTemp));
+                        phrase.Add(new Chunk(string.Format(await _localizationService.GetResourceAsync("PDFPackagingSlip.Company", lang.Id), origAddress.Company), titleFontTemp));
                     }
                     if(origAddress.Address1 != null && origAddress.Address1 != "")
                     {
@@ -428,7 +428,7 @@ public virtual async Task PrintShippingLabelsToPdfAsync(Stream stream, IList<Shi
                 
                 var cell = new PdfPCell(phrase);
                 cell.HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT;
-                cell.VerticalAlignment = iTextSharp.text.Element.ALIGN_CENTER;
+                cell.VerticalAlignment = iTextSharp.text.Element.ALIGN_MIDDLE;
                 cell.Border = _customBorder ? PdfPCell.BOX : PdfPCell.NO_BORDER;
                 pdfRowCells.Add(cell);
                 iCol++;
