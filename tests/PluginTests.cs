@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PrintShippingLabels.Tests;
 
-/// <summary>Runs the jobs on the host program started in-process, one request after another.</summary>
+/// <summary>Runs the plug-in's pages on the host program started in-process, one request after another.</summary>
 public class PluginTests : IClassFixture<WebApplicationFactory<Program>>
 {
     private const string Design = "[FIRSTNAME] [LASTNAME]\r\n[ADDRESS1]\r\n[ZIP] [CITY]\r\n[COUNTRY]";

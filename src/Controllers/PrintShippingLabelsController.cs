@@ -61,7 +61,7 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels.Controllers
         #endregion
         #endregion
 
-        #region Constractor
+        #region Constructor
         public PrintShippingLabelsController(ISettingService settingService, IProductService productService, IOrderService orderService, IShipmentService shipmentService, ICustomerService customerService,
                                             IPermissionService permissionService, ILocalizationService localizationService, INotificationService notificationService, 
                                             IPdfMakerService pdfMakerService, INopFileProvider fileProvider, IWorkContext workContext)
@@ -123,13 +123,13 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels.Controllers
         }
 
         /// <summary>
-        /// Hols the shpment.
+        /// Checks that the current vendor, if any, sells a product in the shipment.
         /// </summary>
         /// <param name="shipment">The shipment.</param>
         /// <returns>
-        ///   <c>true</c> if the specified shipment is hols; otherwise, <c>false</c>.
+        ///   <c>true</c> if there is no current vendor or the shipment holds one of its products; otherwise, <c>false</c>.
         /// </returns>
-        private async Task<bool> HolShpment(Shipment shipment)
+        private async Task<bool> HasAccessToShipmentAsync(Shipment shipment)
         {
             if (shipment == null)
             {
@@ -138,7 +138,7 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels.Controllers
 
             var currentVendor = await _workContext.GetCurrentVendorAsync();
 
-            bool hol = false;
+            bool hasAccess = false;
             if (currentVendor == null)
             {
                 return true;
@@ -157,14 +157,14 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels.Controllers
                         var product = await _productService.GetProductByIdAsync(orderItem.ProductId);
                         if (product.VendorId == vendorId)
                         {
-                            hol = true;
+                            hasAccess = true;
                             break;
                         }
                     }
                 }
             }
 
-            return hol;
+            return hasAccess;
         }
 
         /// <summary>
@@ -306,23 +306,23 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels.Controllers
 
             if (model.LabelTemplateId != 0)
             {
-                var lbelTemplate = (await GetLabelTemplatesAsync()).FirstOrDefault(l => l.Id == model.LabelTemplateId);
-                if (lbelTemplate != null)
+                var labelTemplate = (await GetLabelTemplatesAsync()).FirstOrDefault(l => l.Id == model.LabelTemplateId);
+                if (labelTemplate != null)
                 {
-                    settings.Width = lbelTemplate.Width;
-                    settings.Height = lbelTemplate.Height;
-                    settings.HorizontalGapWidth = lbelTemplate.HorizontalGapWidth;
-                    settings.VerticalGapHeight = lbelTemplate.VerticalGapHeight;
+                    settings.Width = labelTemplate.Width;
+                    settings.Height = labelTemplate.Height;
+                    settings.HorizontalGapWidth = labelTemplate.HorizontalGapWidth;
+                    settings.VerticalGapHeight = labelTemplate.VerticalGapHeight;
 
-                    settings.PageMarginTop = lbelTemplate.PageMarginTop;
-                    settings.PageMarginBottom = lbelTemplate.PageMarginBottom;
-                    settings.PageMarginLeft = lbelTemplate.PageMarginLeft;
-                    settings.PageMarginRight = lbelTemplate.PageMarginRight;
+                    settings.PageMarginTop = labelTemplate.PageMarginTop;
+                    settings.PageMarginBottom = labelTemplate.PageMarginBottom;
+                    settings.PageMarginLeft = labelTemplate.PageMarginLeft;
+                    settings.PageMarginRight = labelTemplate.PageMarginRight;
 
-                    settings.LabelsPerRow = lbelTemplate.LabelsPerRow;
-                    settings.LabelRowsPerPage = lbelTemplate.LabelRowsPerPage;
+                    settings.LabelsPerRow = labelTemplate.LabelsPerRow;
+                    settings.LabelRowsPerPage = labelTemplate.LabelRowsPerPage;
 
-                    settings.PageSize = lbelTemplate.PageSize;
+                    settings.PageSize = labelTemplate.PageSize;
                 }
                 else
                 {
@@ -394,7 +394,7 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels.Controllers
                 return RedirectToAction("List", "Shipment");
             }
 
-            if ((await _workContext.GetCurrentVendorAsync()) != null && !(await HolShpment(shipment)))
+            if ((await _workContext.GetCurrentVendorAsync()) != null && !(await HasAccessToShipmentAsync(shipment)))
             {
                 return RedirectToAction("List", "Shipment");
             }
@@ -444,15 +444,15 @@ namespace MelveVo.Plugin.Misc.PrintShippingLabels.Controllers
 
             if ((await _workContext.GetCurrentVendorAsync()) != null)
             {
-                var temp = new List<Shipment>();
+                var vendorShipments = new List<Shipment>();
                 foreach (var oItem in shipments)
                 {
-                    if (await HolShpment(oItem))
+                    if (await HasAccessToShipmentAsync(oItem))
                     {
-                        temp.Add(oItem);
+                        vendorShipments.Add(oItem);
                     }
                 }
-                shipments = temp;
+                shipments = vendorShipments;
             }
 
 

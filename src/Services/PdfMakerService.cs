@@ -110,8 +110,7 @@ private async Task PSL_debugAsync(string message)
 #region Utilities
 private float convertMillimetersToPDFpoints(decimal millimeters)
 {
-    var points = Convert.ToSingle((millimeters / 25.4m) * 72m);
-    return points;
+    return Convert.ToSingle((millimeters / 25.4m) * 72m);
 }
 
 /// <summary>
@@ -153,8 +152,7 @@ private PdfPRow createEmptyRow(int numOfCols)
         cell.Border = PdfPCell.NO_BORDER;
         cells.Add(cell);
     }
-    PdfPRow row = new(cells.ToArray());
-    return row;
+    return new PdfPRow(cells.ToArray());
 }
 
 /// <summary>
@@ -163,13 +161,11 @@ private PdfPRow createEmptyRow(int numOfCols)
 /// <returns>PDF cell</returns>
 private PdfPCell createEmptyCell()
 {
-    var result = new PdfPCell()
+    return new PdfPCell()
     {
         FixedHeight = convertMillimetersToPDFpoints(_printShippingLabelsSettings.Height),
         Border = PdfPCell.NO_BORDER
     };
-    
-    return result;
 }
 
 private async Task<Phrase> createPhraseAsync(int iCol, Address address, Language lang, Font font, string customOrderNumber = "", string trackingNumber = "")
@@ -333,9 +329,9 @@ public virtual async Task PrintShippingLabelsToPdfAsync(Stream stream, IList<Shi
         doc.Open();
 
         //fonts
-        var titleFontTemp = GetFont();
-        titleFontTemp.SetStyle(Font.BOLD);
-        titleFontTemp.Color = BaseColor.Black;
+        var titleFont = GetFont();
+        titleFont.SetStyle(Font.BOLD);
+        titleFont.Color = BaseColor.Black;
         var propertyFont = GetFont();
         var valueFont = GetFont();
         valueFont.SetStyle(Font.ITALIC);
@@ -406,7 +402,7 @@ public virtual async Task PrintShippingLabelsToPdfAsync(Stream stream, IList<Shi
 				    var origAddress = await _addressService.GetAddressByIdAsync(order.PickupAddressId.Value);
                     if(_addressSettings.CompanyEnabled && origAddress.Company != null && origAddress.Company != "")
                     {
-                        phrase.Add(new Chunk(string.Format(await _localizationService.GetResourceAsync("PDFPackagingSlip.Company", lang.Id), origAddress.Company), titleFontTemp));
+                        phrase.Add(new Chunk(string.Format(await _localizationService.GetResourceAsync("PDFPackagingSlip.Company", lang.Id), origAddress.Company), titleFont));
                     }
                     if(origAddress.Address1 != null && origAddress.Address1 != "")
                     {
@@ -516,9 +512,9 @@ public virtual async Task PrintShippingLabelsToPdfAsync(Stream stream, IList<Cus
         doc.Open();
 
         //fonts
-        var titleFontTemp = GetFont();
-        titleFontTemp.SetStyle(Font.BOLD);
-        titleFontTemp.Color = BaseColor.Black;
+        var titleFont = GetFont();
+        titleFont.SetStyle(Font.BOLD);
+        titleFont.Color = BaseColor.Black;
         var propertyFont = GetFont();
         var valueFont = GetFont();
         valueFont.SetStyle(Font.ITALIC);
